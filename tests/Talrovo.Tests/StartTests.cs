@@ -1,0 +1,54 @@
+using System.IO;
+using Xunit;
+
+namespace Talrovo.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void FirstStartWritesTheDefaultsAndOpensTheFirstPage()
+        {
+            using (var talrovo = new TalrovoProcess())
+            {
+                string config = talrovo.ReadFile("C:/Talrovo/System Folder/config.txt");
+                Assert.Equal("serverUrl=http://salon.example/,OPTIOSID=128,nrOfTimesPrintTicket=1,customerDetailsOnTicket=true,newInstallation=true,", config);
+                Assert.Contains("admin/first_open.php", talrovo.ReadFile("opened-pages.txt"));
+            }
+        }
+
+        [Fact]
+        public void OnlineModeFollowsPutOffline()
+        {
+            using (var talrovo = new TalrovoProcess())
+            {
+                Assert.Equal("setOnline", talrovo.Ask("isoffline:", "set"));
+                talrovo.Send("putOffline:");
+                Assert.Equal("setOffline", talrovo.Ask("isoffline:", "set"));
+            }
+        }
+
+        [Fact]
+        public void FinishInstallKeepsTheIdAndOpensTheAdminPanel()
+        {
+            using (var talrovo = new TalrovoProcess())
+            {
+                talrovo.Send("finishInstall:451");
+                Assert.Equal("setOnline", talrovo.Ask("isoffline:", "set"));
+                string config = talrovo.ReadFile("C:/Talrovo/System Folder/config.txt");
+                Assert.Contains("OPTIOSID=451,", config);
+                Assert.Contains("newInstallation=false,", config);
+                Assert.Contains("admin/adminpanel.php?talrovo_id=451", talrovo.ReadFile("opened-pages.txt"));
+            }
+        }
+
+        [Fact]
+        public void CallerIdIsEmptyUntilTheModemGivesOne()
+        {
+            using (var talrovo = new TalrovoProcess())
+            {
+                Assert.Equal("setCallerId:", talrovo.Ask("getCallerId:", "setCallerId:"));
+                Assert.Equal("resetCallerId:", talrovo.Ask("resetCallerId:", "resetCallerId:"));
+            }
+        }
+    }
+}
