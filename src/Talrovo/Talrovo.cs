@@ -3104,9 +3104,9 @@ namespace Talrovo
 
                                         int TA_ID = -1;
 
-                                        if (worksheet.Cells[row, 6].Text != "")
+                                        if (worksheet.Cells[row, 7].Text != "")
                                         {
-                                            TA_ID = int.Parse(worksheet.Cells[row, 6].Text);
+                                            TA_ID = int.Parse(worksheet.Cells[row, 7].Text);
                                             if (!System.Linq.Enumerable.Contains(OMZETDICT.Keys, TA_ID))
                                             {
                                                 OMZETDICT.Add(TA_ID, omzetBedrag);
@@ -3126,9 +3126,9 @@ namespace Talrovo
 
                                         int TA_ID = -1;
 
-                                        if (worksheet.Cells[row, 6].Text != "")
+                                        if (worksheet.Cells[row, 7].Text != "")
                                         {
-                                            TA_ID = int.Parse(worksheet.Cells[row, 6].Text);
+                                            TA_ID = int.Parse(worksheet.Cells[row, 7].Text);
                                             if (!System.Linq.Enumerable.Contains(PERSDICT.Keys, TA_ID))
                                             {
                                                 PERSDICT.Add(TA_ID, persBedrag);
