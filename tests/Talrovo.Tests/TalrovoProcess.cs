@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
@@ -18,6 +19,7 @@ namespace Talrovo.Tests
         private readonly Process process;
         private readonly WebSocket socket;
         private readonly BlockingCollection<string> replies = new BlockingCollection<string>();
+        private readonly List<Process> stubs = new List<Process>();
 
         // config: the settings in config.txt before the start, or null for a first start
         public TalrovoProcess(string config = null)
@@ -92,8 +94,28 @@ namespace Talrovo.Tests
             return File.ReadAllText(Path.Combine(Folder, path));
         }
 
+        // starts a stand-in of stubs/ in the program's folder; it ends with the program
+        public Process StartStub(string name, string arguments)
+        {
+            var stub = Process.Start(new ProcessStartInfo(Path.Combine(Root, "stubs", name), arguments)
+            {
+                WorkingDirectory = Folder,
+                UseShellExecute = false,
+                RedirectStandardError = true
+            });
+            stubs.Add(stub);
+            return stub;
+        }
+
         public void Dispose()
         {
+            foreach (Process stub in stubs)
+            {
+                if (!stub.HasExited)
+                {
+                    stub.Kill();
+                }
+            }
             socket.Close();
             if (!process.HasExited)
             {
