@@ -86,10 +86,10 @@ namespace Talrovo
 
                 if (configManager.getConfig("newInstallation") == "true")
                 {
-                    System.Diagnostics.Process.Start("chrome.exe", "http://salon.example/admin/first_open.php");
+                    System.Diagnostics.Process.Start("chrome.exe", configManager.getConfig("serverUrl") + "admin/first_open.php");
                 } else
                 {
-                    System.Diagnostics.Process.Start("chrome.exe", "http://salon.example/admin/login_mobile.php?talrovo_id=" + configManager.getConfig("OPTIOSID"));
+                    System.Diagnostics.Process.Start("chrome.exe", configManager.getConfig("serverUrl") + "admin/login_mobile.php?talrovo_id=" + configManager.getConfig("OPTIOSID"));
                 }
 
 
@@ -1209,7 +1209,7 @@ namespace Talrovo
 
         public bool CheckForInternetConnection()
         {
-            string Url = "http://salon.example/";
+            string Url = configManager.getConfig("serverUrl");
             try
             {
                 using (var client = new System.Net.WebClient())
@@ -1281,7 +1281,7 @@ namespace Talrovo
 
             try
             {
-                string Url = "http://salon.example/";
+                string Url = configManager.getConfig("serverUrl");
 
                 if (!CheckForInternetConnection())
                 {
@@ -2573,7 +2573,7 @@ namespace Talrovo
                     configManager.setConfig("OPTIOSID", instv);
                     configManager.setConfig("newInstallation", "false");
 
-                    System.Diagnostics.Process.Start("chrome.exe", "http://salon.example/admin/adminpanel.php?talrovo_id=" + configManager.getConfig("OPTIOSID"));
+                    System.Diagnostics.Process.Start("chrome.exe", configManager.getConfig("serverUrl") + "admin/adminpanel.php?talrovo_id=" + configManager.getConfig("OPTIOSID"));
                 }
 
                 if (message.Contains("register:"))

@@ -1,0 +1,72 @@
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using OfficeOpenXml;
+using Xunit;
+
+namespace Talrovo.Tests
+{
+    public class SyncTests
+    {
+        private static string ServerUrl(out int port)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return "http://localhost:" + port + "/";
+        }
+
+        [Fact]
+        public void SyncUploadsTheRegisterThenEmptiesIt()
+        {
+            int port;
+            string url = ServerUrl(out port);
+            using (var talrovo = new TalrovoProcess(TalrovoProcess.Config().Replace("http://salon.example/", url)))
+            {
+                talrovo.StartStub("salon-server.py", port + " server");
+                for (int i = 0; ; i++)
+                {
+                    try
+                    {
+                        new TcpClient("localhost", port).Close();
+                        break;
+                    }
+                    catch (SocketException)
+                    {
+                        Assert.True(i < 100, "the salon server stand-in did not start");
+                        Thread.Sleep(100);
+                    }
+                }
+                talrovo.Send(RegisterTests.CashSale);
+                talrovo.Send("putOffline:");
+                Assert.Equal("done", talrovo.Ask("syncOnline:", "done"));
+                Assert.Equal("setOnline", talrovo.Ask("isoffline:", "set"));
+
+                Assert.Single(Directory.GetFiles(Path.Combine(talrovo.Folder, "C:/Talrovo/Backups"), "*.xlsx"));
+                using (var uploaded = new ExcelPackage(new FileInfo(Path.Combine(talrovo.Folder, "server/128.xlsx"))))
+                {
+                    Assert.Equal("Jan Peeters", uploaded.Workbook.Worksheets["cash"].Cells["B1"].Text);
+                }
+                using (var register = new ExcelPackage(new FileInfo(Path.Combine(talrovo.Folder, "C:/Talrovo/128.xlsx"))))
+                {
+                    Assert.Null(register.Workbook.Worksheets["cash"].Dimension);
+                }
+            }
+        }
+
+        [Fact]
+        public void PagesOpenUnderTheServerUrlSetting()
+        {
+            int port;
+            string url = ServerUrl(out port);
+            using (var talrovo = new TalrovoProcess(TalrovoProcess.Config().Replace("http://salon.example/", url)))
+            {
+                talrovo.Send("finishInstall:451");
+                talrovo.Ask("isoffline:", "set");
+                Assert.Equal(url + "admin/first_open.php\n" + url + "admin/adminpanel.php?talrovo_id=451\n", talrovo.ReadFile("opened-pages.txt"));
+            }
+        }
+    }
+}
