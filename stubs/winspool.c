@@ -60,13 +60,12 @@ int EndDocPrinter(printer_t *printer)
         _exit(127);
     }
     close(pipefd[0]);
-    if (write(pipefd[1], printer->data, printer->size) != (ssize_t)printer->size)
-        printer->size = 0;
+    int sent = write(pipefd[1], printer->data, printer->size) == (ssize_t)printer->size;
     close(pipefd[1]);
     int status = 0;
     waitpid(pid, &status, 0);
     printer->size = 0;
-    return pid > 0 && WIFEXITED(status) && WEXITSTATUS(status) == 0;
+    return pid > 0 && sent && WIFEXITED(status) && WEXITSTATUS(status) == 0;
 }
 
 int ClosePrinter(printer_t *printer)

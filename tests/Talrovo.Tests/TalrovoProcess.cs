@@ -122,6 +122,7 @@ namespace Talrovo.Tests
                 process.Kill();
             }
             process.WaitForExit();
+            Directory.Delete(Folder, true);
         }
 
         private static string FindRoot()
