@@ -28,16 +28,16 @@ namespace Talrovo.Tests
         }
 
         [Fact]
-        public void FinishInstallKeepsTheIdAndOpensTheAdminPanel()
+        public void FinishInstallKeepsTheIdAndOpensTheAdminPanelUnderServerUrl()
         {
-            using (var talrovo = new TalrovoProcess())
+            using (var talrovo = new TalrovoProcess(TalrovoProcess.Config().Replace("http://salon.example/", "http://localhost:8765/")))
             {
                 talrovo.Send("finishInstall:451");
                 Assert.Equal("setOnline", talrovo.Ask("isoffline:", "set"));
                 string config = talrovo.ReadFile("C:/Talrovo/System Folder/config.txt");
                 Assert.Contains("OPTIOSID=451,", config);
                 Assert.Contains("newInstallation=false,", config);
-                Assert.Contains("admin/adminpanel.php?talrovo_id=451", talrovo.ReadFile("opened-pages.txt"));
+                Assert.Equal("http://localhost:8765/admin/first_open.php\nhttp://localhost:8765/admin/adminpanel.php?talrovo_id=451\n", talrovo.ReadFile("opened-pages.txt"));
             }
         }
 

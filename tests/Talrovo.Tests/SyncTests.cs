@@ -55,18 +55,5 @@ namespace Talrovo.Tests
                 }
             }
         }
-
-        [Fact]
-        public void PagesOpenUnderTheServerUrlSetting()
-        {
-            int port;
-            string url = ServerUrl(out port);
-            using (var talrovo = new TalrovoProcess(TalrovoProcess.Config().Replace("http://salon.example/", url)))
-            {
-                talrovo.Send("finishInstall:451");
-                talrovo.Ask("isoffline:", "set");
-                Assert.Equal(url + "admin/first_open.php\n" + url + "admin/adminpanel.php?talrovo_id=451\n", talrovo.ReadFile("opened-pages.txt"));
-            }
-        }
     }
 }
