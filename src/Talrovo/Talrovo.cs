@@ -1306,9 +1306,9 @@ namespace Talrovo
                     {
                         WebClient cl = new WebClient();
                         Uri uri = new Uri(Url + "admin/backupTransactionsExcel.php?talrovo_id=" + OPTIOSID);
-                        cl.UploadFileAsync(uri, @"C:/Talrovo/" + OPTIOSID + ".xlsx");
                         cl.UploadProgressChanged += new UploadProgressChangedEventHandler(cl_UploadProgressChanged);
                         cl.UploadFileCompleted += new UploadFileCompletedEventHandler(cl_UploadFileCompleted);
+                        cl.UploadFileAsync(uri, @"C:/Talrovo/" + OPTIOSID + ".xlsx");
 
                     }
                     catch (Exception E)
