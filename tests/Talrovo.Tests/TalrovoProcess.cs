@@ -20,6 +20,7 @@ namespace Talrovo.Tests
         private readonly WebSocket socket;
         private readonly BlockingCollection<string> replies = new BlockingCollection<string>();
         private readonly List<Process> stubs = new List<Process>();
+        private readonly System.Text.StringBuilder output = new System.Text.StringBuilder();
 
         // config: the settings in config.txt before the start, or null for a first start
         public TalrovoProcess(string config = null)
@@ -33,11 +34,17 @@ namespace Talrovo.Tests
             var start = new ProcessStartInfo("mono", "\"" + Path.Combine(Root, "src/Talrovo/bin", configuration, "net48/Talrovo.exe") + "\"")
             {
                 WorkingDirectory = Folder,
-                UseShellExecute = false
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
             };
             start.EnvironmentVariables["LANG"] = "nl_BE.UTF-8";
             start.EnvironmentVariables["PATH"] = Path.Combine(Root, "stubs") + ":" + Environment.GetEnvironmentVariable("PATH");
             process = Process.Start(start);
+            process.OutputDataReceived += (sender, e) => output.AppendLine(e.Data);
+            process.ErrorDataReceived += (sender, e) => output.AppendLine(e.Data);
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
 
             for (int i = 0; ; i++)
             {
@@ -52,7 +59,7 @@ namespace Talrovo.Tests
                 if (i == 120 || process.HasExited)
                 {
                     Dispose();
-                    throw new Exception("Talrovo did not answer on port 2012");
+                    throw new Exception("Talrovo did not answer on port 2012: " + output);
                 }
                 Thread.Sleep(500);
             }
