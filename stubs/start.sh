@@ -9,6 +9,6 @@ mkdir -p "$root/run"
 cd "$root/run"
 export LANG=nl_BE.UTF-8 PATH="$root/stubs:$PATH"
 if [ -z "$DISPLAY" ]; then
-    exec xvfb-run -a mono "$root/src/Talrovo/bin/Debug/net48/Talrovo.exe"
+    exec xvfb-run -a -s "-screen 0 1024x768x24 -noreset" mono "$root/src/Talrovo/bin/Debug/net48/Talrovo.exe"
 fi
 exec mono "$root/src/Talrovo/bin/Debug/net48/Talrovo.exe"
