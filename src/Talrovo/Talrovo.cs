@@ -2571,6 +2571,7 @@ namespace Talrovo
                 {
                     string instv = message.Replace("finishInstall:", "");
                     configManager.setConfig("OPTIOSID", instv);
+                    OPTIOSID = instv;
                     configManager.setConfig("newInstallation", "false");
 
                     System.Diagnostics.Process.Start("chrome.exe", configManager.getConfig("serverUrl") + "admin/adminpanel.php?talrovo_id=" + configManager.getConfig("OPTIOSID"));

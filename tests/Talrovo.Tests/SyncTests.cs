@@ -39,17 +39,19 @@ namespace Talrovo.Tests
                         Thread.Sleep(100);
                     }
                 }
+                // the installation is finished in the same run: the sync takes the new id
+                talrovo.Send("finishInstall:347");
                 talrovo.Send(RegisterTests.CashSale);
                 talrovo.Send("putOffline:");
                 Assert.Equal("done", talrovo.Ask("syncOnline:", "done"));
                 Assert.Equal("setOnline", talrovo.Ask("isoffline:", "set"));
 
                 Assert.Single(Directory.GetFiles(Path.Combine(talrovo.Folder, "C:/Talrovo/Backups"), "*.xlsx"));
-                using (var uploaded = new ExcelPackage(new FileInfo(Path.Combine(talrovo.Folder, "server/128.xlsx"))))
+                using (var uploaded = new ExcelPackage(new FileInfo(Path.Combine(talrovo.Folder, "server/347.xlsx"))))
                 {
                     Assert.Equal("Jan Peeters", uploaded.Workbook.Worksheets["cash"].Cells["B1"].Text);
                 }
-                using (var register = new ExcelPackage(new FileInfo(Path.Combine(talrovo.Folder, "C:/Talrovo/128.xlsx"))))
+                using (var register = new ExcelPackage(new FileInfo(Path.Combine(talrovo.Folder, "C:/Talrovo/347.xlsx"))))
                 {
                     Assert.Null(register.Workbook.Worksheets["cash"].Dimension);
                 }
