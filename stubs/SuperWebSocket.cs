@@ -35,9 +35,9 @@ namespace SuperWebSocket
 
         public event SuperSocket.SocketBase.SessionHandler<WebSocketSession, string> NewMessageReceived;
 
-        public bool Setup(int port)
+        public bool Setup(string ip, int port)
         {
-            server = new WebSocketSharp.Server.WebSocketServer(port);
+            server = new WebSocketSharp.Server.WebSocketServer(System.Net.IPAddress.Parse(ip), port);
             server.AddWebSocketService<WebSocketSession>("/", () => new WebSocketSession { Server = this });
             return true;
         }

@@ -31,8 +31,12 @@ namespace ConsoleClientApplication
             p.PrintPage += (sender1, e1) =>
 
             {
-                e1.Graphics.DrawString(str1, new Font("Times New Roman", 12),
-            new SolidBrush(Color.Black), new RectangleF(0, 0, p.DefaultPageSettings.PrintableArea.Width, p.DefaultPageSettings.PrintableArea.Height));
+                Font font = new Font("Times New Roman", 12);
+                SolidBrush brush = new SolidBrush(Color.Black);
+                e1.Graphics.DrawString(str1, font,
+            brush, new RectangleF(0, 0, p.DefaultPageSettings.PrintableArea.Width, p.DefaultPageSettings.PrintableArea.Height));
+                font.Dispose();
+                brush.Dispose();
             
         };
              
@@ -45,6 +49,10 @@ namespace ConsoleClientApplication
                     // Any printing error is rethrown with the original kept as the inner
                     // exception.
                     throw new Exception("Exception Occured While Printing", ex);
+               }
+               finally
+               {
+                    p.Dispose();
                }
         }
 

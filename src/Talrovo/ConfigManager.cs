@@ -50,10 +50,10 @@ namespace Talrovo
                 // and takes the new value.
                 for (int i = 0; i < settings.Length; i++)
                 {
-                    string[] attribute = settings[i].Split('=');
-                    if (attribute[0] == "")
+                    string[] attribute = settings[i].Split(new[] { '=' }, 2);
+                    if (attribute[0].Trim() == "")
                     {
-                        //empty
+                        //empty, or the line break after the last comma
                     }
                     else if (attribute[0].Equals(key))
                     {
@@ -85,7 +85,7 @@ namespace Talrovo
             string[] settings = readText.Split(',');
             for (int i = 0; i < settings.Length; i++)
             {
-                string[] attribute = settings[i].Split('=');
+                string[] attribute = settings[i].Split(new[] { '=' }, 2);
 
                 if (attribute[0].Equals(key))
                 {

@@ -114,7 +114,7 @@ namespace Talrovo
                 appServer = new WebSocketServer(); //SuperWebSocket.WebSocketServer
 
                 //Setup the appServer
-                if (!appServer.Setup(2012)) //Setup with listening port
+                if (!appServer.Setup("127.0.0.1", 2012)) //Setup with listening port: only the browser on this machine
                 {
                     return;
                 }
@@ -356,7 +356,7 @@ namespace Talrovo
                 if (isInt == true)
                 {
                     int valueEnd = indataL.IndexOf('\r', offset);
-                    if (offset != -1)
+                    if (valueEnd != -1)
                     {
                         string notWashed = indataL.Substring(offset + 6, (valueEnd - (offset + 6)) + 1);
                         if (notWashed.Substring(0, 1) != "0")
@@ -726,16 +726,21 @@ namespace Talrovo
                             worksheet.Cells[range, 5].Style.Fill.PatternType = ExcelFillStyle.Solid;
                             worksheet.Cells[range, 5].Style.Fill.BackgroundColor.SetColor(colFromHex2);
 
-                            string[] allDiscounts = discounts.Split(';');
+                            string[] allDiscounts = discounts.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 
-                            string[] variables = discounts.Split('@');
+                            // a row for each discount under the header
+                            foreach (string discount in allDiscounts)
+                            {
+                                string[] variables = discount.Split('@');
 
-                            worksheet.Cells[range + 1, 1].Value = variables[0];
-                            worksheet.Cells[range + 1, 2].Value = "-" + variables[1];
-                            worksheet.Cells[range + 1, 2].Style.HorizontalAlignment = ExcelHorizontalAlignment.Center;
-                            worksheet.Cells[range + 1, 6].Value = variables[3];
+                                worksheet.Cells[range + 1, 1].Value = variables[0];
+                                worksheet.Cells[range + 1, 2].Value = "-" + variables[1];
+                                worksheet.Cells[range + 1, 2].Style.HorizontalAlignment = ExcelHorizontalAlignment.Center;
+                                worksheet.Cells[range + 1, 6].Value = variables[3];
+                                range++;
+                            }
 
-                            range = range + 2;
+                            range = range + 1;
                         }
 
 
@@ -914,12 +919,13 @@ namespace Talrovo
 
                                 }
 
-                                if (findCorrectDate.Equals("Totaal") || findCorrectDate.Equals("Klant"))
+                                // the discounts (Kortingen) after a sale's last customer end its services and products too
+                                if (findCorrectDate.Equals("Totaal") || findCorrectDate.Equals("Klant") || findCorrectDate.Equals("Kortingen"))
                                 {
                                     CheckForTotalProducten = false;
                                 }
 
-                                if (findCorrectDate.Equals("Totaal") || findCorrectDate.Equals("Producten"))
+                                if (findCorrectDate.Equals("Totaal") || findCorrectDate.Equals("Producten") || findCorrectDate.Equals("Kortingen"))
                                 {
                                     CheckForTotalBehandelingen = false;
                                 }
@@ -1029,7 +1035,7 @@ namespace Talrovo
             {
                 System.IO.File.AppendAllText("C:\\Talrovo\\System Folder\\crashLog.txt", "calcoffline2:" + DateTime.Now.ToString() + E.Message + Environment.NewLine);
                 using (System.IO.File.AppendText("C:\\Talrovo\\System Folder\\crashLog.txt")) { }
-                results = new string[3];
+                results = new string[8];
 
             }
 
@@ -1157,6 +1163,9 @@ namespace Talrovo
                 {
                     initYomaniTerminal();
                 }
+            }
+            if ((terminal) != null)
+            {
                 SaleTransaction.send(terminal, SaleAction.BILLING, Double.Parse(amount.Replace(".", ",")), OnSaleResult);
                 return "";
             }
@@ -1236,6 +1245,8 @@ namespace Talrovo
 
             try
             {
+                // a failed upload keeps the sheets: the sale rows are not on the server
+                if (e.Error != null) throw e.Error;
                 string Url = "http://salon.example/";
                 FileInfo file = new FileInfo(@"C:/Talrovo/" + OPTIOSID + ".xlsx");
 
@@ -1297,10 +1308,9 @@ namespace Talrovo
                 }
 
 
-                System.IO.File.Copy(@"C:/Talrovo/" + this.OPTIOSID + ".xlsx", @"C:/Talrovo/Backups/" + DateTime.Now.ToString("dd-MM-yyyy.h-mm") + ".xlsx");
-
                 if (File.Exists(@"C:/Talrovo/" + OPTIOSID + ".xlsx"))
                 {
+                    System.IO.File.Copy(@"C:/Talrovo/" + this.OPTIOSID + ".xlsx", @"C:/Talrovo/Backups/" + DateTime.Now.ToString("dd-MM-yyyy.HH-mm-ss") + ".xlsx");
                     FileInfo file = null;
                     try
                     {
@@ -1845,10 +1855,11 @@ namespace Talrovo
                 int newHeight = (int)(imgPhoto.Height * ratio);
 
                 Bitmap newImage = new Bitmap(newWidth, newHeight);
-                Graphics.FromImage(newImage).DrawImage(imgPhoto, 0, 0, newWidth, newHeight);
+                using (Graphics scaled = Graphics.FromImage(newImage)) { scaled.DrawImage(imgPhoto, 0, 0, newWidth, newHeight); }
 
 
                 g.DrawImage(newImage, new Point((200 - newImage.Width), 0));
+                newImage.Dispose();
             }
             catch (Exception R)
             {
@@ -1867,6 +1878,7 @@ namespace Talrovo
 
 
                 FixedSize(image, 125, 125, g);
+                image.Dispose();
 
 
                 st = streetWalkNote;
@@ -2202,12 +2214,13 @@ namespace Talrovo
 
                                 }
 
-                                if (findCorrectDate.Equals("Totaal") || findCorrectDate.Equals("Klant"))
+                                // the discounts (Kortingen) after a sale's last customer end its services and products too
+                                if (findCorrectDate.Equals("Totaal") || findCorrectDate.Equals("Klant") || findCorrectDate.Equals("Kortingen"))
                                 {
                                     CheckForTotalProducten = false;
                                 }
 
-                                if (findCorrectDate.Equals("Totaal") || findCorrectDate.Equals("Producten"))
+                                if (findCorrectDate.Equals("Totaal") || findCorrectDate.Equals("Producten") || findCorrectDate.Equals("Kortingen"))
                                 {
                                     CheckForTotalBehandelingen = false;
                                 }
@@ -2567,7 +2580,8 @@ namespace Talrovo
 
                 }
 
-                if (message.Contains("finishInstall:"))
+                // the id names the register file and goes on the browser's command line: letters and digits only
+                if (message.Contains("finishInstall:") && message.Replace("finishInstall:", "").All(char.IsLetterOrDigit))
                 {
                     string instv = message.Replace("finishInstall:", "");
                     configManager.setConfig("OPTIOSID", instv);
@@ -2873,6 +2887,12 @@ namespace Talrovo
                     {
                         System.IO.File.AppendAllText("C:\\Talrovo\\System Folder\\crashLog.txt", "uploadEIDPhoto2:" + DateTime.Now.ToString() + EE.Message + Environment.NewLine);
                         using (System.IO.File.AppendText("C:\\Talrovo\\System Folder\\crashLog.txt")) { }
+                        // a card that could not be read leaves no engine active
+                        if (engine2 != null)
+                        {
+                            engine2.Active = false;
+                            engine2.Dispose();
+                        }
                     }
 
 
@@ -3068,12 +3088,13 @@ namespace Talrovo
 
                                 }
 
-                                if (findCorrectDate.Equals("Totaal") || findCorrectDate.Equals("Klant"))
+                                // the discounts (Kortingen) after a sale's last customer end its services and products too
+                                if (findCorrectDate.Equals("Totaal") || findCorrectDate.Equals("Klant") || findCorrectDate.Equals("Kortingen"))
                                 {
                                     CheckForTotalProducten = false;
                                 }
 
-                                if (findCorrectDate.Equals("Totaal") || findCorrectDate.Equals("Producten"))
+                                if (findCorrectDate.Equals("Totaal") || findCorrectDate.Equals("Producten") || findCorrectDate.Equals("Kortingen"))
                                 {
                                     CheckForTotalBehandelingen = false;
                                 }

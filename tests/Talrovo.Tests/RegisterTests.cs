@@ -18,6 +18,10 @@ namespace Talrovo.Tests
         public static readonly string CardSale = "register:103\\103," + Today + " 11:00:00\\" + Today + " 11:30:00\\103,Els Maes\\"
             + "Brushing@30.00@13@0@0@8@Tom@103@x@1@503\\\\\\0\\30.00\\0\\0\\0\\0\\30.00\\7\\503\\offline";
 
+        // one customer paying 30.00 in cash for a service and a product by employee 7, with two discounts
+        public static readonly string DiscountSale = "register:104\\104," + Today + " 12:00:00\\" + Today + " 12:30:00\\104,Lies Wouters\\"
+            + "Knippen@25.00@14@0@0@7@Sofie@104@x@1@504\\Shampoo@12.50@1@31@0@0@7@Sofie@104@504\\Korting10@5.00@1@104;Vaste klant@2.50@2@104\\30.00\\0\\0\\0\\0\\0\\30.00\\7\\504\\offline";
+
         public static string DayOf(string isoDate)
         {
             return isoDate.Substring(8, 2) + "/" + isoDate.Substring(5, 2) + "/" + isoDate.Substring(0, 4);
@@ -70,6 +74,8 @@ namespace Talrovo.Tests
 
                 Assert.Equal("registerReducted:", talrovo.Ask("registerReduction:20.00\\Boodschappen\\Kantoor", "registerReducted:"));
                 Assert.Equal("offlineResults:77,5\\30\\-20\\107,5\\95\\12,5", talrovo.Ask("calcRegisterOffline:" + DayOf(Today), "offlineResults:"));
+                talrovo.Send(DiscountSale);
+                Assert.Equal("offlineResults:107,5\\30\\-20\\137,5\\120\\25", talrovo.Ask("calcRegisterOffline:" + DayOf(Today), "offlineResults:"));
 
                 using (var package = new ExcelPackage(new FileInfo(Path.Combine(talrovo.Folder, "C:/Talrovo/128.xlsx"))))
                 {
@@ -89,6 +95,8 @@ namespace Talrovo.Tests
                 talrovo.Send(CashSale);
                 talrovo.Send(CardSale);
                 Assert.Equal("starEmployee:7@25@12,5;8@70@0;", talrovo.Ask("calcStarEmployee:", "starEmployee:"));
+                talrovo.Send(DiscountSale);
+                Assert.Equal("starEmployee:7@50@25;8@70@0;", talrovo.Ask("calcStarEmployee:", "starEmployee:"));
             }
         }
     }

@@ -1,4 +1,5 @@
 using System.IO;
+using WebSocketSharp;
 using Xunit;
 
 namespace Talrovo.Tests
@@ -13,13 +14,20 @@ namespace Talrovo.Tests
                 string config = talrovo.ReadFile("C:/Talrovo/System Folder/config.txt");
                 Assert.Equal("serverUrl=http://salon.example/,OPTIOSID=128,nrOfTimesPrintTicket=1,customerDetailsOnTicket=true,newInstallation=true,", config);
                 Assert.Contains("admin/first_open.php", talrovo.ReadFile("opened-pages.txt"));
+
+                // another address than this machine's loopback is not answered
+                var elsewhere = new WebSocket("ws://127.0.0.2:2012/");
+                elsewhere.Log.Output = (data, file) => { };
+                elsewhere.Connect();
+                Assert.NotEqual(WebSocketState.Open, elsewhere.ReadyState);
             }
         }
 
         [Fact]
         public void OnlineModeFollowsPutOffline()
         {
-            using (var talrovo = new TalrovoProcess())
+            // a config.txt with a line break after its last comma
+            using (var talrovo = new TalrovoProcess(TalrovoProcess.Config() + "\r\n"))
             {
                 Assert.Equal("setOnline", talrovo.Ask("isoffline:", "set"));
                 talrovo.Send("putOffline:");
@@ -33,6 +41,7 @@ namespace Talrovo.Tests
             using (var talrovo = new TalrovoProcess(TalrovoProcess.Config().Replace("http://salon.example/", "http://localhost:8765/")))
             {
                 talrovo.Send("finishInstall:451");
+                talrovo.Send("finishInstall:452 b");
                 Assert.Equal("setOnline", talrovo.Ask("isoffline:", "set"));
                 string config = talrovo.ReadFile("C:/Talrovo/System Folder/config.txt");
                 Assert.Contains("OPTIOSID=451,", config);

@@ -18,6 +18,25 @@ namespace Talrovo.Tests
             return "http://localhost:" + port + "/";
         }
 
+        // starts the salon server stand-in on port and waits until it answers
+        private static void StartServer(TalrovoProcess talrovo, int port)
+        {
+            talrovo.StartStub("salon-server.py", port + " server");
+            for (int i = 0; ; i++)
+            {
+                try
+                {
+                    new TcpClient("localhost", port).Close();
+                    return;
+                }
+                catch (SocketException)
+                {
+                    Assert.True(i < 100, "the salon server stand-in did not start");
+                    Thread.Sleep(100);
+                }
+            }
+        }
+
         [Fact]
         public void SyncUploadsTheRegisterThenEmptiesIt()
         {
@@ -25,20 +44,7 @@ namespace Talrovo.Tests
             string url = ServerUrl(out port);
             using (var talrovo = new TalrovoProcess(TalrovoProcess.Config().Replace("http://salon.example/", url)))
             {
-                talrovo.StartStub("salon-server.py", port + " server");
-                for (int i = 0; ; i++)
-                {
-                    try
-                    {
-                        new TcpClient("localhost", port).Close();
-                        break;
-                    }
-                    catch (SocketException)
-                    {
-                        Assert.True(i < 100, "the salon server stand-in did not start");
-                        Thread.Sleep(100);
-                    }
-                }
+                StartServer(talrovo, port);
                 // the installation is finished in the same run: the sync takes the new id
                 talrovo.Send("finishInstall:347");
                 talrovo.Send(RegisterTests.CashSale);
@@ -54,6 +60,30 @@ namespace Talrovo.Tests
                 using (var register = new ExcelPackage(new FileInfo(Path.Combine(talrovo.Folder, "C:/Talrovo/347.xlsx"))))
                 {
                     Assert.Null(register.Workbook.Worksheets["cash"].Dimension);
+                }
+            }
+        }
+
+        [Fact]
+        public void FailedUploadKeepsTheRegister()
+        {
+            int port;
+            string url = ServerUrl(out port);
+            using (var talrovo = new TalrovoProcess(TalrovoProcess.Config().Replace("http://salon.example/", url)))
+            {
+                StartServer(talrovo, port);
+                // the salon server stand-in refuses the upload of an id that is not a number
+                talrovo.Send("finishInstall:x347");
+                talrovo.Send(RegisterTests.CashSale);
+                talrovo.Send("syncOnline:");
+                for (int i = 0; !talrovo.ReadFile("C:\\Talrovo\\System Folder\\crashLog.txt").Contains("cl_UploadFileCompleted"); i++)
+                {
+                    Assert.True(i < 120, "the failed upload was not noted");
+                    Thread.Sleep(500);
+                }
+                using (var register = new ExcelPackage(new FileInfo(Path.Combine(talrovo.Folder, "C:/Talrovo/x347.xlsx"))))
+                {
+                    Assert.Equal("Jan Peeters", register.Workbook.Worksheets["cash"].Cells["B1"].Text);
                 }
             }
         }

@@ -22,6 +22,12 @@ namespace Talrovo.Tests
                 }
                 Assert.Equal(result, talrovo.Ask("startTerminal:12.50", "terminalResult:"));
                 Assert.Equal("SALE 12.50", terminal.StandardError.ReadLine());
+
+                // the terminal goes away: the service starts again and this sale is answered as without a terminal
+                terminal.Kill();
+                terminal.WaitForExit();
+                Thread.Sleep(1000);
+                Assert.Equal("terminalResult:DISABLED", talrovo.Ask("startTerminal:12.50", "terminalResult:"));
             }
         }
 
