@@ -141,7 +141,7 @@ namespace Talrovo
                         _serialPortCallerId.StopBits = System.IO.Ports.StopBits.One;
                         _serialPortCallerId.DataBits = 8;
                         _serialPortCallerId.Handshake = System.IO.Ports.Handshake.None;
-                        _serialPortCallerId.DataReceived += new System.IO.Ports.SerialDataReceivedEventHandler(sp_DataReceived2);
+                        _serialPortCallerId.DataReceived += new System.IO.Ports.SerialDataReceivedEventHandler(sp_DataReceived_callerId);
                         _serialPortCallerId.Open();
                         _serialPortCallerId.WriteLine("AT#cid=1" + Environment.NewLine);
                     }
@@ -325,15 +325,15 @@ namespace Talrovo
         {
             try
             {
-                string printerDataSend = "{\"type\":\"barcode\",\"data\":{\"barcode\":\"" + _serialPort.ReadExisting().ToString().Trim() + "\"}}";
-                session.Send(printerDataSend);
+                string barcodeJson = "{\"type\":\"barcode\",\"data\":{\"barcode\":\"" + _serialPort.ReadExisting().ToString().Trim() + "\"}}";
+                session.Send(barcodeJson);
             }
             catch (Exception EF)
             {  
             }
         }
 
-        private void sp_DataReceived2(object sender, SerialDataReceivedEventArgs e)
+        private void sp_DataReceived_callerId(object sender, SerialDataReceivedEventArgs e)
         {
             try
             {
@@ -364,7 +364,7 @@ namespace Talrovo
                             notWashed = "0" + notWashed;
                         }
                         customerPhone = notWashed.Trim();
-                        BeginInvoke(new SetTextDeleg(si_DataReceived2), new object[] { customerPhone });
+                        BeginInvoke(new SetTextDeleg(si_DataReceived_callerId), new object[] { customerPhone });
                     }
                     else
                     {
@@ -374,7 +374,7 @@ namespace Talrovo
             }
             catch (Exception EA)
             {
-                System.IO.File.AppendAllText("C:\\Talrovo\\System Folder\\crashLog.txt", "sp_DataReceived2" + DateTime.Now.ToString() + EA.Message + Environment.NewLine);
+                System.IO.File.AppendAllText("C:\\Talrovo\\System Folder\\crashLog.txt", "sp_DataReceived_callerId" + DateTime.Now.ToString() + EA.Message + Environment.NewLine);
                 using (System.IO.File.AppendText("C:\\Talrovo\\System Folder\\crashLog.txt")) { }
             }
         }
@@ -385,7 +385,7 @@ namespace Talrovo
         private delegate void SetTextDeleg(string text);
 
 
-        private void si_DataReceived2(string data)
+        private void si_DataReceived_callerId(string data)
         {
             try
             {
@@ -410,13 +410,13 @@ namespace Talrovo
                 if (session != null)
                 { 
                     session.Send("setCallerId:" + customerPhone);
-                    string type9String = "{\"status\": \"success\", \"type\": \"caller-id-recognised\", \"data\": { \"number\": \"" + customerPhone + "\", \"type\": \"phone-number\" }}";
-                    session.Send(type9String);
+                    string callerIdJson = "{\"status\": \"success\", \"type\": \"caller-id-recognised\", \"data\": { \"number\": \"" + customerPhone + "\", \"type\": \"phone-number\" }}";
+                    session.Send(callerIdJson);
                 }
             }
             catch (Exception EA)
             {
-                System.IO.File.AppendAllText("C:\\Talrovo\\System Folder\\crashLog.txt", "si_DataReceived2:" + DateTime.Now.ToString() + EA.Message + Environment.NewLine);
+                System.IO.File.AppendAllText("C:\\Talrovo\\System Folder\\crashLog.txt", "si_DataReceived_callerId:" + DateTime.Now.ToString() + EA.Message + Environment.NewLine);
                 using (System.IO.File.AppendText("C:\\Talrovo\\System Folder\\crashLog.txt")) { }
             }
         }
@@ -1986,7 +1986,7 @@ namespace Talrovo
         }
 
 
-        private void printDocument2_printTicket(object sender, System.Drawing.Printing.PrintPageEventArgs e)
+        private void printDocument1_printRemark(object sender, System.Drawing.Printing.PrintPageEventArgs e)
         {
             try
             {
@@ -2054,7 +2054,7 @@ namespace Talrovo
             }
             catch (Exception E)
             {
-                System.IO.File.AppendAllText("C:\\Talrovo\\System Folder\\crashLog.txt", "printDocument2_printTicket:" + DateTime.Now.ToString() + E.Message + Environment.NewLine);
+                System.IO.File.AppendAllText("C:\\Talrovo\\System Folder\\crashLog.txt", "printDocument1_printRemark:" + DateTime.Now.ToString() + E.Message + Environment.NewLine);
                 using (System.IO.File.AppendText("C:\\Talrovo\\System Folder\\crashLog.txt")) { }
             }
 
@@ -2074,7 +2074,7 @@ namespace Talrovo
                 {
                     System.Drawing.Printing.PrintDocument pd = new System.Drawing.Printing.PrintDocument();
                     pd.PrinterSettings.PrinterName = getPrinter();
-                    pd.PrintPage += new System.Drawing.Printing.PrintPageEventHandler(this.printDocument2_printTicket);
+                    pd.PrintPage += new System.Drawing.Printing.PrintPageEventHandler(this.printDocument1_printRemark);
                     pd.Print();
                 }
             }
@@ -2542,7 +2542,7 @@ namespace Talrovo
 
         private ConfigManager configManager;
 
-        private Manager engine2;
+        private Manager engine;
 
         private void appServer_NewMessageReceived(WebSocketSession session, string message)
         {
@@ -2583,9 +2583,9 @@ namespace Talrovo
                 // the id names the register file and goes on the browser's command line: letters and digits only
                 if (message.Contains("finishInstall:") && message.Replace("finishInstall:", "").All(char.IsLetterOrDigit))
                 {
-                    string instv = message.Replace("finishInstall:", "");
-                    configManager.setConfig("OPTIOSID", instv);
-                    OPTIOSID = instv;
+                    string installId = message.Replace("finishInstall:", "");
+                    configManager.setConfig("OPTIOSID", installId);
+                    OPTIOSID = installId;
                     configManager.setConfig("newInstallation", "false");
 
                     System.Diagnostics.Process.Start("chrome.exe", configManager.getConfig("serverUrl") + "admin/adminpanel.php?talrovo_id=" + configManager.getConfig("OPTIOSID"));
@@ -2745,12 +2745,12 @@ namespace Talrovo
                     try
                     {
 
-                        engine2 = new Manager();
+                        engine = new Manager();
 
 
-                        engine2.Active = true;
-                        engine2.CardInserted += engine_CardInserted;
-                        engine2.CardRemoved += engine_CardRemoved;
+                        engine.Active = true;
+                        engine.CardInserted += engine_CardInserted;
+                        engine.CardRemoved += engine_CardRemoved;
 
 
                         string wonen = "";
@@ -2768,10 +2768,10 @@ namespace Talrovo
 
 
 
-                        CardReader cardReader = engine2.GetReader();
+                        CardReader cardReader = engine.GetReader();
 
 
-                        Card card = engine2.GetReader().GetCard(true);
+                        Card card = engine.GetReader().GetCard(true);
                         Identity identity = card.ReadIdentity();
                         Address streetNr = card.ReadAddress();
                         if (identity != null && streetNr != null)
@@ -2871,9 +2871,9 @@ namespace Talrovo
                                                 System.Windows.Forms.MessageBoxIcon.None,
                                                 System.Windows.Forms.MessageBoxDefaultButton.Button1,
                                                 (MessageBoxOptions)262144);
-                        engine2.Active = false;
+                        engine.Active = false;
 
-                        engine2.Dispose();
+                        engine.Dispose();
 
                         using (StreamWriter sw = File.AppendText("C:\\Talrovo\\System Folder\\eidLog.txt"))
                         {
@@ -2888,10 +2888,10 @@ namespace Talrovo
                         System.IO.File.AppendAllText("C:\\Talrovo\\System Folder\\crashLog.txt", "uploadEIDPhoto2:" + DateTime.Now.ToString() + EE.Message + Environment.NewLine);
                         using (System.IO.File.AppendText("C:\\Talrovo\\System Folder\\crashLog.txt")) { }
                         // a card that could not be read leaves no engine active
-                        if (engine2 != null)
+                        if (engine != null)
                         {
-                            engine2.Active = false;
-                            engine2.Dispose();
+                            engine.Active = false;
+                            engine.Dispose();
                         }
                     }
 
@@ -2920,7 +2920,7 @@ namespace Talrovo
 
                 if (message.Contains("calcStarEmployee:"))
                 {
-                    string starEmployee = calcStartEmployee();
+                    string starEmployee = calcStarEmployee();
 
                     session.Send("starEmployee:" + starEmployee);
                 }
@@ -3013,7 +3013,7 @@ namespace Talrovo
             g.DrawString(ticket, drawFont, Brushes.Black, new Point(0, 125));
         }
 
-        private String calcStartEmployee()
+        private String calcStarEmployee()
         {
             string beginDate = DateTime.Now.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
 
@@ -3184,7 +3184,7 @@ namespace Talrovo
             }
             catch (Exception Ed)
             {
-                System.IO.File.AppendAllText("C:\\Talrovo\\System Folder\\crashLog.txt", "calcStartEmployee" + DateTime.Now.ToString() + Ed.Message + Environment.NewLine);
+                System.IO.File.AppendAllText("C:\\Talrovo\\System Folder\\crashLog.txt", "calcStarEmployee" + DateTime.Now.ToString() + Ed.Message + Environment.NewLine);
                 using (System.IO.File.AppendText("C:\\Talrovo\\System Folder\\crashLog.txt")) { }
             }
 
