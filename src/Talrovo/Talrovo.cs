@@ -814,8 +814,7 @@ namespace Talrovo
 
         public string[] calculateReceivedTodayOffline(string dateToCheck)
         {
-            String dateToday = dateToCheck;
-            DateTime todayDAteTime = Convert.ToDateTime(dateToday);
+            DateTime todayDateTime = Convert.ToDateTime(dateToCheck);
 
             string[] results = null;
 
@@ -884,15 +883,15 @@ namespace Talrovo
                             for (int row = start.Column; row <= end.Row; row++)
                             {
 
-                                string findCorrectDate = worksheet.Cells[row, col].Text;
+                                string cellText = worksheet.Cells[row, col].Text;
 
-                                if (findCorrectDate.Equals("Datum Afgerekend"))
+                                if (cellText.Equals("Datum Afgerekend"))
                                 {
                                     string correctDate = worksheet.Cells[row, col + 1].Text;
 
                                     DateTime correctDateDTime = Convert.ToDateTime(correctDate);
 
-                                    if (correctDateDTime.CompareTo(todayDAteTime) > 0)
+                                    if (correctDateDTime.CompareTo(todayDateTime) > 0)
                                     { // today reached, stop
                                         breakthis = true;
                                         break;
@@ -909,7 +908,7 @@ namespace Talrovo
                                     }
 
                                 }
-                                if (findCorrectDate.Equals("Kassa uitname") && worksheet.Cells[row, col + 1].Text.Substring(0, 10).Equals(dateToCheck.Substring(6, 4) + "-" + dateToCheck.Substring(3, 2) + "-" + dateToCheck.Substring(0, 2)))
+                                if (cellText.Equals("Kassa uitname") && worksheet.Cells[row, col + 1].Text.Substring(0, 10).Equals(dateToCheck.Substring(6, 4) + "-" + dateToCheck.Substring(3, 2) + "-" + dateToCheck.Substring(0, 2)))
                                 { // correcte datum
                                     string amountUitname = worksheet.Cells[row, col + 2].Text.Replace(',', '.').Replace(".00", "");
 
@@ -920,30 +919,30 @@ namespace Talrovo
                                 }
 
                                 // the discounts (Kortingen) after a sale's last customer end its services and products too
-                                if (findCorrectDate.Equals("Totaal") || findCorrectDate.Equals("Klant") || findCorrectDate.Equals("Kortingen"))
+                                if (cellText.Equals("Totaal") || cellText.Equals("Klant") || cellText.Equals("Kortingen"))
                                 {
                                     CheckForTotalProducten = false;
                                 }
 
-                                if (findCorrectDate.Equals("Totaal") || findCorrectDate.Equals("Producten") || findCorrectDate.Equals("Kortingen"))
+                                if (cellText.Equals("Totaal") || cellText.Equals("Producten") || cellText.Equals("Kortingen"))
                                 {
                                     CheckForTotalBehandelingen = false;
                                 }
 
-                                if (CheckForCustomers && findCorrectDate.Equals("Behandelingen") && (!worksheet.Cells[row + 1, col].Text.Equals("Klant") && !worksheet.Cells[row + 1, col].Text.Equals("Producten") && !worksheet.Cells[row + 1, col].Text.Equals("Totaal")))
+                                if (CheckForCustomers && cellText.Equals("Behandelingen") && (!worksheet.Cells[row + 1, col].Text.Equals("Klant") && !worksheet.Cells[row + 1, col].Text.Equals("Producten") && !worksheet.Cells[row + 1, col].Text.Equals("Totaal")))
                                 {
                                     CheckForTotalBehandelingen = true;
 
                                     row += 1;
                                 }
 
-                                if (CheckForCustomers && findCorrectDate.Equals("Producten"))
+                                if (CheckForCustomers && cellText.Equals("Producten"))
                                 {
                                     CheckForTotalProducten = true;
                                     row += 1;
                                 }
 
-                                if (CheckForTotalBehandelingen && findCorrectDate.Equals("Klant"))
+                                if (CheckForTotalBehandelingen && cellText.Equals("Klant"))
                                 {
                                     row += 3;
                                 }
@@ -963,7 +962,7 @@ namespace Talrovo
                                         omzetProducten += Double.Parse(ProductenAmount, System.Globalization.CultureInfo.InvariantCulture);
                                     }
 
-                                    if (CheckForCustomers && findCorrectDate.Equals("cash"))
+                                    if (CheckForCustomers && cellText.Equals("cash"))
                                     {
                                         string cash = worksheet.Cells[row, col + 1].Text.Replace(',', '.').Replace(" ", "").Replace(".00", "");
                                         double cashOmzetSingle = Double.Parse(cash, System.Globalization.CultureInfo.InvariantCulture);
@@ -971,7 +970,7 @@ namespace Talrovo
                                         totaalOmzet += cashOmzetSingle;
                                     }
 
-                                    if (CheckForCustomers && findCorrectDate.Equals("bancontact"))
+                                    if (CheckForCustomers && cellText.Equals("bancontact"))
                                     {
                                         string bc = worksheet.Cells[row, col + 1].Text.Replace(',', '.').Replace(" ", "").Replace(".00", "");
                                         double bcOmzetSingle = Double.Parse(bc, System.Globalization.CultureInfo.InvariantCulture);
@@ -979,33 +978,33 @@ namespace Talrovo
                                         totaalOmzet += bcOmzetSingle;
                                     }
 
-                                    if (CheckForCustomers && findCorrectDate.Equals("creditcard"))
+                                    if (CheckForCustomers && cellText.Equals("creditcard"))
                                     {
                                         string cc = worksheet.Cells[row, col + 1].Text.Replace(',', '.').Replace(" ", "").Replace(".00", "");
                                         double ccOmzetSingle = Double.Parse(cc, System.Globalization.CultureInfo.InvariantCulture);
                                         totaalOmzetCreditCard += ccOmzetSingle;
                                         totaalOmzet += ccOmzetSingle;
                                     }
-                                    if (CheckForCustomers && findCorrectDate.Equals("overschrijving"))
+                                    if (CheckForCustomers && cellText.Equals("overschrijving"))
                                     {
                                         string overschrijving = worksheet.Cells[row, col + 1].Text.Replace(',', '.').Replace(" ", "").Replace(".00", "");
                                         double overschrijvingSingle = Double.Parse(overschrijving, System.Globalization.CultureInfo.InvariantCulture);
                                         totaalOmzetTransfer += overschrijvingSingle;
                                         totaalOmzet += overschrijvingSingle;
                                     }
-                                    if (CheckForCustomers && findCorrectDate.Equals("cadeaubon"))
+                                    if (CheckForCustomers && cellText.Equals("cadeaubon"))
                                     {
-                                        string status = worksheet.Cells[row, col + 1].Text.Replace(',', '.').Replace(" ", "").Replace(".00", "");
-                                        double gG = Double.Parse(status, System.Globalization.CultureInfo.InvariantCulture);
-                                        totaalOmzetPresent += gG;
-                                        totaalOmzet += gG;
+                                        string cadeaubon = worksheet.Cells[row, col + 1].Text.Replace(',', '.').Replace(" ", "").Replace(".00", "");
+                                        double cadeaubonSingle = Double.Parse(cadeaubon, System.Globalization.CultureInfo.InvariantCulture);
+                                        totaalOmzetPresent += cadeaubonSingle;
+                                        totaalOmzet += cadeaubonSingle;
                                     }
-                                    if (CheckForCustomers && findCorrectDate.Equals("te goed"))
+                                    if (CheckForCustomers && cellText.Equals("te goed"))
                                     {
                                         string tg = worksheet.Cells[row, col + 1].Text.Replace(',', '.').Replace(" ", "").Replace(".00", "");
-                                        double tgG = Double.Parse(tg, System.Globalization.CultureInfo.InvariantCulture);
-                                        totaalOmzetToPay += tgG;
-                                        totaalOmzet += tgG;
+                                        double tgOmzetSingle = Double.Parse(tg, System.Globalization.CultureInfo.InvariantCulture);
+                                        totaalOmzetToPay += tgOmzetSingle;
+                                        totaalOmzet += tgOmzetSingle;
                                         CheckForCustomers = false;
                                     }
 
@@ -2189,9 +2188,9 @@ namespace Talrovo
                             for (int row = start.Column; row <= end.Row; row++)
                             {
 
-                                string findCorrectDate = worksheet.Cells[row, col].Text;
+                                string cellText = worksheet.Cells[row, col].Text;
 
-                                if (findCorrectDate.Equals("Datum Afgerekend"))
+                                if (cellText.Equals("Datum Afgerekend"))
                                 {
                                     string correctDate = worksheet.Cells[row, col + 1].Text;
 
@@ -2205,7 +2204,7 @@ namespace Talrovo
                                     }
 
                                 }
-                                if (findCorrectDate.Equals("Kassa uitname") && worksheet.Cells[row, col + 1].Text.Substring(0, 10).Equals(dateToCheck.Substring(6, 4) + "-" + dateToCheck.Substring(3, 2) + "-" + dateToCheck.Substring(0, 2)))
+                                if (cellText.Equals("Kassa uitname") && worksheet.Cells[row, col + 1].Text.Substring(0, 10).Equals(dateToCheck.Substring(6, 4) + "-" + dateToCheck.Substring(3, 2) + "-" + dateToCheck.Substring(0, 2)))
                                 { // correcte datum
                                     string amountUitname = worksheet.Cells[row, col + 2].Text.Replace(',', '.');
 
@@ -2215,30 +2214,30 @@ namespace Talrovo
                                 }
 
                                 // the discounts (Kortingen) after a sale's last customer end its services and products too
-                                if (findCorrectDate.Equals("Totaal") || findCorrectDate.Equals("Klant") || findCorrectDate.Equals("Kortingen"))
+                                if (cellText.Equals("Totaal") || cellText.Equals("Klant") || cellText.Equals("Kortingen"))
                                 {
                                     CheckForTotalProducten = false;
                                 }
 
-                                if (findCorrectDate.Equals("Totaal") || findCorrectDate.Equals("Producten") || findCorrectDate.Equals("Kortingen"))
+                                if (cellText.Equals("Totaal") || cellText.Equals("Producten") || cellText.Equals("Kortingen"))
                                 {
                                     CheckForTotalBehandelingen = false;
                                 }
 
-                                if (CheckForCustomers && findCorrectDate.Equals("Behandelingen") && (!worksheet.Cells[row + 1, col].Text.Equals("Klant") && !worksheet.Cells[row + 1, col].Text.Equals("Producten") && !worksheet.Cells[row + 1, col].Text.Equals("Totaal")))
+                                if (CheckForCustomers && cellText.Equals("Behandelingen") && (!worksheet.Cells[row + 1, col].Text.Equals("Klant") && !worksheet.Cells[row + 1, col].Text.Equals("Producten") && !worksheet.Cells[row + 1, col].Text.Equals("Totaal")))
                                 {
                                     CheckForTotalBehandelingen = true;
 
                                     row += 1;
                                 }
 
-                                if (CheckForCustomers && findCorrectDate.Equals("Producten"))
+                                if (CheckForCustomers && cellText.Equals("Producten"))
                                 {
                                     CheckForTotalProducten = true;
                                     row += 1;
                                 }
 
-                                if (CheckForTotalBehandelingen && findCorrectDate.Equals("Klant"))
+                                if (CheckForTotalBehandelingen && cellText.Equals("Klant"))
                                 {
                                     row += 3;
                                 }
@@ -2258,44 +2257,44 @@ namespace Talrovo
                                         omzetScopedProducten += Double.Parse(productenAmount, System.Globalization.CultureInfo.InvariantCulture);
                                     }
 
-                                    if (CheckForCustomers && findCorrectDate.Equals("cash"))
+                                    if (CheckForCustomers && cellText.Equals("cash"))
                                     {
                                         string cash1 = worksheet.Cells[row, col + 1].Text.Replace(',', '.').Replace(" ", "");
-                                        double totalOmzetScopedSingle = Double.Parse(cash1, System.Globalization.CultureInfo.InvariantCulture);
-                                        totaalOmzetScopedCash += totalOmzetScopedSingle;
-                                        scopedTotaalOmzet += totalOmzetScopedSingle;
+                                        double cashOmzetScopedSingle = Double.Parse(cash1, System.Globalization.CultureInfo.InvariantCulture);
+                                        totaalOmzetScopedCash += cashOmzetScopedSingle;
+                                        scopedTotaalOmzet += cashOmzetScopedSingle;
                                     }
 
-                                    if (CheckForCustomers && findCorrectDate.Equals("bancontact"))
+                                    if (CheckForCustomers && cellText.Equals("bancontact"))
                                     {
                                         string bancontact1 = worksheet.Cells[row, col + 1].Text.Replace(',', '.').Replace(" ", "");
-                                        double totalOmzetScopeSingle = Double.Parse(bancontact1, System.Globalization.CultureInfo.InvariantCulture);
-                                        totaalOmzetScopedBancontact += totalOmzetScopeSingle;
-                                        scopedTotaalOmzet += totalOmzetScopeSingle;
+                                        double bancontactOmzetScopedSingle = Double.Parse(bancontact1, System.Globalization.CultureInfo.InvariantCulture);
+                                        totaalOmzetScopedBancontact += bancontactOmzetScopedSingle;
+                                        scopedTotaalOmzet += bancontactOmzetScopedSingle;
                                     }
 
-                                    if (CheckForCustomers && findCorrectDate.Equals("creditcard"))
+                                    if (CheckForCustomers && cellText.Equals("creditcard"))
                                     {
                                         string creditcard = worksheet.Cells[row, col + 1].Text.Replace(',', '.').Replace(" ", "");
                                         double creditCardOmzetScopedSingle = Double.Parse(creditcard, System.Globalization.CultureInfo.InvariantCulture);
                                         totaalOmzetScopedCreditcard += creditCardOmzetScopedSingle;
                                         scopedTotaalOmzet += creditCardOmzetScopedSingle;
                                     }
-                                    if (CheckForCustomers && findCorrectDate.Equals("overschrijving"))
+                                    if (CheckForCustomers && cellText.Equals("overschrijving"))
                                     {
                                         string overschrijving = worksheet.Cells[row, col + 1].Text.Replace(',', '.').Replace(" ", "");
                                         double overschrijvingSingle = Double.Parse(overschrijving, System.Globalization.CultureInfo.InvariantCulture);
                                         totaalOmzetScopedTransfer += overschrijvingSingle;
                                         scopedTotaalOmzet += overschrijvingSingle;
                                     }
-                                    if (CheckForCustomers && findCorrectDate.Equals("cadeaubon"))
+                                    if (CheckForCustomers && cellText.Equals("cadeaubon"))
                                     {
-                                        string gg = worksheet.Cells[row, col + 1].Text.Replace(',', '.').Replace(" ", "");
-                                        double presentOmzetScopedSingle = Double.Parse(gg, System.Globalization.CultureInfo.InvariantCulture);
+                                        string cadeaubon = worksheet.Cells[row, col + 1].Text.Replace(',', '.').Replace(" ", "");
+                                        double presentOmzetScopedSingle = Double.Parse(cadeaubon, System.Globalization.CultureInfo.InvariantCulture);
                                         totaalOmzetScopedPresent += presentOmzetScopedSingle;
                                         scopedTotaalOmzet += presentOmzetScopedSingle;
                                     }
-                                    if (CheckForCustomers && findCorrectDate.Equals("te goed"))
+                                    if (CheckForCustomers && cellText.Equals("te goed"))
                                     {
                                         string tg = worksheet.Cells[row, col + 1].Text.Replace(',', '.').Replace(" ", "");
                                         double toPayOmzetScopedSingle = Double.Parse(tg, System.Globalization.CultureInfo.InvariantCulture);
@@ -3018,7 +3017,7 @@ namespace Talrovo
             string beginDate = DateTime.Now.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
 
             Dictionary<int, double> OMZETDICT = new Dictionary<int, double>();
-            Dictionary<int, double> PERSDICT = new Dictionary<int, double>();
+            Dictionary<int, double> PRODUCTENDICT = new Dictionary<int, double>();
 
             // 1023@131@1538;1027@127@0;
             string result = "";
@@ -3071,9 +3070,9 @@ namespace Talrovo
                             for (int row = start.Column; row <= end.Row; row++)
                             {
 
-                                string findCorrectDate = worksheet.Cells[row, col].Text;
+                                string cellText = worksheet.Cells[row, col].Text;
 
-                                if (findCorrectDate.Equals("Datum Afgerekend"))
+                                if (cellText.Equals("Datum Afgerekend"))
                                 {
                                     string correctDate = worksheet.Cells[row, col + 1].Text;
 
@@ -3089,30 +3088,30 @@ namespace Talrovo
                                 }
 
                                 // the discounts (Kortingen) after a sale's last customer end its services and products too
-                                if (findCorrectDate.Equals("Totaal") || findCorrectDate.Equals("Klant") || findCorrectDate.Equals("Kortingen"))
+                                if (cellText.Equals("Totaal") || cellText.Equals("Klant") || cellText.Equals("Kortingen"))
                                 {
                                     CheckForTotalProducten = false;
                                 }
 
-                                if (findCorrectDate.Equals("Totaal") || findCorrectDate.Equals("Producten") || findCorrectDate.Equals("Kortingen"))
+                                if (cellText.Equals("Totaal") || cellText.Equals("Producten") || cellText.Equals("Kortingen"))
                                 {
                                     CheckForTotalBehandelingen = false;
                                 }
 
-                                if (CheckForCustomers && findCorrectDate.Equals("Behandelingen") && (!worksheet.Cells[row + 1, col].Text.Equals("Klant") && !worksheet.Cells[row + 1, col].Text.Equals("Producten") && !worksheet.Cells[row + 1, col].Text.Equals("Totaal")))
+                                if (CheckForCustomers && cellText.Equals("Behandelingen") && (!worksheet.Cells[row + 1, col].Text.Equals("Klant") && !worksheet.Cells[row + 1, col].Text.Equals("Producten") && !worksheet.Cells[row + 1, col].Text.Equals("Totaal")))
                                 {
                                     CheckForTotalBehandelingen = true;
 
                                     row += 1;
                                 }
 
-                                if (CheckForCustomers && findCorrectDate.Equals("Producten"))
+                                if (CheckForCustomers && cellText.Equals("Producten"))
                                 {
                                     CheckForTotalProducten = true;
                                     row += 1;
                                 }
 
-                                if (CheckForTotalBehandelingen && findCorrectDate.Equals("Klant"))
+                                if (CheckForTotalBehandelingen && cellText.Equals("Klant"))
                                 {
                                     row += 3;
                                 }
@@ -3144,20 +3143,20 @@ namespace Talrovo
                                     {
                                         string productenAmount = worksheet.Cells[row, col + 1].Text.Replace(',', '.');
 
-                                        double persBedrag = Double.Parse(productenAmount, System.Globalization.CultureInfo.InvariantCulture);
+                                        double productenBedrag = Double.Parse(productenAmount, System.Globalization.CultureInfo.InvariantCulture);
 
                                         int TA_ID = -1;
 
                                         if (worksheet.Cells[row, 7].Text != "")
                                         {
                                             TA_ID = int.Parse(worksheet.Cells[row, 7].Text);
-                                            if (!System.Linq.Enumerable.Contains(PERSDICT.Keys, TA_ID))
+                                            if (!System.Linq.Enumerable.Contains(PRODUCTENDICT.Keys, TA_ID))
                                             {
-                                                PERSDICT.Add(TA_ID, persBedrag);
+                                                PRODUCTENDICT.Add(TA_ID, productenBedrag);
                                             }
                                             else
                                             {
-                                                PERSDICT[TA_ID] = PERSDICT[TA_ID] + persBedrag;
+                                                PRODUCTENDICT[TA_ID] = PRODUCTENDICT[TA_ID] + productenBedrag;
                                             }
                                         }
                                     }
@@ -3170,16 +3169,16 @@ namespace Talrovo
                 foreach (int key in OMZETDICT.Keys)
                 {
                     double omzetBedrag = 0;
-                    double persBedrag = 0;
+                    double productenBedrag = 0;
                     if (System.Linq.Enumerable.Contains(OMZETDICT.Keys, key))
                     {
                         omzetBedrag = OMZETDICT[key];
                     }
-                    if (System.Linq.Enumerable.Contains(PERSDICT.Keys, key))
+                    if (System.Linq.Enumerable.Contains(PRODUCTENDICT.Keys, key))
                     {
-                        persBedrag = PERSDICT[key];
+                        productenBedrag = PRODUCTENDICT[key];
                     }
-                    result += key + "@" + omzetBedrag + "@" + persBedrag + ";";
+                    result += key + "@" + omzetBedrag + "@" + productenBedrag + ";";
                 }
             }
             catch (Exception Ed)
