@@ -1087,35 +1087,35 @@ namespace Talrovo
             try { 
             bool done = false;
 
-            using (var cc1 = new VerifoneOmni3750 { TerminalId = 00 })
+            using (var ccv = new VerifoneOmni3750 { TerminalId = 00 })
             {
                 
-                cc1.SerialPort.BaudRate = 9600;
-                cc1.SerialPort.Parity = System.IO.Ports.Parity.Even;
-                cc1.SerialPort.WriteTimeout = 1000;
-                cc1.SerialPort.DataBits = 7;
-                cc1.SerialPort.StopBits = System.IO.Ports.StopBits.One;
-                cc1.SerialPort.Open(COMPort);
+                ccv.SerialPort.BaudRate = 9600;
+                ccv.SerialPort.Parity = System.IO.Ports.Parity.Even;
+                ccv.SerialPort.WriteTimeout = 1000;
+                ccv.SerialPort.DataBits = 7;
+                ccv.SerialPort.StopBits = System.IO.Ports.StopBits.One;
+                ccv.SerialPort.Open(COMPort);
                 bool otId = true;
-                cc1.SendTransactionRequest(amount, 0, "EUR");
+                ccv.SendTransactionRequest(amount, 0, "EUR");
                 if (otId)
                 {
-                    string[] tt32 = cc1.WaitForResponseTerminal();
-                    if (tt32[2] == "ok/nok")
+                    string[] response = ccv.WaitForResponseTerminal();
+                    if (response[2] == "ok/nok")
                     {
                     }
                     else
                     {
-                        if (tt32[1] == "A")
+                        if (response[1] == "A")
                         {
                             System.IO.File.AppendAllText("C:\\Talrovo\\System Folder\\crashLog.txt", "ccv: " + DateTime.Now.ToString() + "A" + Environment.NewLine);
                             using (System.IO.File.AppendText("C:\\Talrovo\\System Folder\\crashLog.txt")) { }
 
                             return "A";
                         }
-                        else if (tt32[1] == "0")
+                        else if (response[1] == "0")
                         {
-                            if (tt32[0] == "  " || tt32[0] == "MA" || tt32[0] == "BN")
+                            if (response[0] == "  " || response[0] == "MA" || response[0] == "BN")
                             {
                                 System.IO.File.AppendAllText("C:\\Talrovo\\System Folder\\crashLog.txt", "ccv: " + DateTime.Now.ToString() + "BANCONTACT" + Environment.NewLine);
                                 using (System.IO.File.AppendText("C:\\Talrovo\\System Folder\\crashLog.txt")) { }
@@ -2756,7 +2756,7 @@ namespace Talrovo
                         string number = "";
                         string address = "";
                         string birthDay = "";
-                        string numberv2 = "";
+                        string cardNumber = "";
                         string city = "";
                         string firstName = "";
                         string lastName = "";
@@ -2772,10 +2772,10 @@ namespace Talrovo
 
                         Card card = engine.GetReader().GetCard(true);
                         Identity identity = card.ReadIdentity();
-                        Address streetNr = card.ReadAddress();
-                        if (identity != null && streetNr != null)
+                        Address cardAddress = card.ReadAddress();
+                        if (identity != null && cardAddress != null)
                         {
-                            wonen = streetNr.Street;
+                            wonen = cardAddress.Street;
 
                             wonen = wonen.Trim();
 
@@ -2806,9 +2806,9 @@ namespace Talrovo
                             birthDay = identity.BirthDate.ToShortDateString();
 
 
-                            numberv2 = CardNumber.ToString(identity.CardNumber);
+                            cardNumber = CardNumber.ToString(identity.CardNumber);
 
-                            city = streetNr.Municipality;
+                            city = cardAddress.Municipality;
                             firstName = identity.FirstName1.Split(' ')[0];
                             lastName = identity.Surname;
                             cardMunicipality = identity.Municipality;
@@ -2819,7 +2819,7 @@ namespace Talrovo
                             else
                                 gender = "M";
 
-                            zipCode = streetNr.Zip;
+                            zipCode = cardAddress.Zip;
 
                             Image photo = card.ReadPhoto();
                             if (photo != null)
@@ -2834,9 +2834,9 @@ namespace Talrovo
                                     System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(@"C:\Talrovo\Photos\");
                                 }
 
-                                canvas.Save(@"C:\Talrovo\Photos\" + numberv2 + ".jpg", System.Drawing.Imaging.ImageFormat.Jpeg);
+                                canvas.Save(@"C:\Talrovo\Photos\" + cardNumber + ".jpg", System.Drawing.Imaging.ImageFormat.Jpeg);
 
-                                if (File.Exists(@"C:\\Talrovo\\Photos\\" + numberv2 + ".jpg"))
+                                if (File.Exists(@"C:\\Talrovo\\Photos\\" + cardNumber + ".jpg"))
                                 {
                                     FileInfo file = null;
                                     try
@@ -2844,7 +2844,7 @@ namespace Talrovo
 
                                         WebClient cl = new WebClient();
                                         Uri uri = new Uri("https://api.salon.example/api/anonymous/customers/upload-avatar?talrovo_id=" + configManager.getConfig("OPTIOSID"));
-                                        cl.UploadFileAsync(uri, @"C:\\Talrovo\\Photos\\" + numberv2 + ".jpg");
+                                        cl.UploadFileAsync(uri, @"C:\\Talrovo\\Photos\\" + cardNumber + ".jpg");
                                     }
                                     catch (Exception EE)
                                     {
@@ -2877,10 +2877,10 @@ namespace Talrovo
                         using (StreamWriter sw = File.AppendText("C:\\Talrovo\\System Folder\\eidLog.txt"))
                         {
                             
-                            sw.WriteLine(lastName + "\t" + firstName + "\t" + wonen + "\t" + zipCode + "\t" + cardMunicipality + "\t" + birthDay + "\t" + gender + "\t" + numberv2);
+                            sw.WriteLine(lastName + "\t" + firstName + "\t" + wonen + "\t" + zipCode + "\t" + cardMunicipality + "\t" + birthDay + "\t" + gender + "\t" + cardNumber);
                         }
 
-                        eIDStr = lastName + @"\" + firstName + @"\" + wonen + @"\" + zipCode + @"\" + cardMunicipality + @"\" + birthDay + @"\" + gender + @"\" + numberv2;
+                        eIDStr = lastName + @"\" + firstName + @"\" + wonen + @"\" + zipCode + @"\" + cardMunicipality + @"\" + birthDay + @"\" + gender + @"\" + cardNumber;
                     }
                     catch (Exception EE)
                     {
