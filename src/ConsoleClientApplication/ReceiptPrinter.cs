@@ -21,8 +21,6 @@ namespace ConsoleClientApplication
         public void printString(string str)
         {
             
-            string str1 = str;
-
             PrintDocument p = new PrintDocument();
             p.PrinterSettings.PrinterName = printerName;
       
@@ -33,7 +31,7 @@ namespace ConsoleClientApplication
             {
                 Font font = new Font("Times New Roman", 12);
                 SolidBrush brush = new SolidBrush(Color.Black);
-                e1.Graphics.DrawString(str1, font,
+                e1.Graphics.DrawString(str, font,
             brush, new RectangleF(0, 0, p.DefaultPageSettings.PrintableArea.Width, p.DefaultPageSettings.PrintableArea.Height));
                 font.Dispose();
                 brush.Dispose();

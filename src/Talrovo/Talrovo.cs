@@ -62,8 +62,6 @@ namespace Talrovo
                 OPTIOSID = configManager.getConfig("OPTIOSID");
 
                 string URLStart = @"https://api.salon.example/api/anonymous/establishment/logo?establishment_id=" + OPTIOSID;
-                string fileName = "logo.jpg";
-                string URDownload = null;
                 WebClient DownloadLinks = new WebClient();
 
                 try
@@ -75,8 +73,7 @@ namespace Talrovo
                         System.IO.Directory.CreateDirectory(userRoot);
                     }
 
-                    URDownload = URLStart;
-                    DownloadLinks.DownloadFile(URDownload, @"C:\\Talrovo\\tickets\\logo.jpg");
+                    DownloadLinks.DownloadFile(URLStart, @"C:\\Talrovo\\tickets\\logo.jpg");
                 }
                 catch (Exception EP)
                 {
@@ -325,7 +322,7 @@ namespace Talrovo
         {
             try
             {
-                string barcodeJson = "{\"type\":\"barcode\",\"data\":{\"barcode\":\"" + _serialPort.ReadExisting().ToString().Trim() + "\"}}";
+                string barcodeJson = "{\"type\":\"barcode\",\"data\":{\"barcode\":\"" + _serialPort.ReadExisting().Trim() + "\"}}";
                 session.Send(barcodeJson);
             }
             catch (Exception EF)
@@ -513,7 +510,7 @@ namespace Talrovo
 
                         try
                         {
-                            range = ((int)worksheet.Dimension.End.Row) + 2; //eerste plaats waar nog niks in staat!
+                            range = worksheet.Dimension.End.Row + 2; //eerste plaats waar nog niks in staat!
                         }
                         catch (Exception ee)
                         {
@@ -1194,8 +1191,7 @@ namespace Talrovo
 
                 if (!comPortProvided)
                 {
-                    string result = CreditCardReader(amountDouble, comid);
-                    return result;
+                    return CreditCardReader(amountDouble, comid);
                 }
                 else
                 {
@@ -1246,7 +1242,6 @@ namespace Talrovo
             {
                 // a failed upload keeps the sheets: the sale rows are not on the server
                 if (e.Error != null) throw e.Error;
-                string Url = "http://salon.example/";
                 FileInfo file = new FileInfo(@"C:/Talrovo/" + OPTIOSID + ".xlsx");
 
                 using (ExcelPackage package = new OfficeOpenXml.ExcelPackage(file))
@@ -1303,14 +1298,13 @@ namespace Talrovo
                 // Create folder if not exist
                 if (!System.IO.Directory.Exists(pathBackup))
                 {
-                    DirectoryInfo di = Directory.CreateDirectory(pathBackup);
+                    Directory.CreateDirectory(pathBackup);
                 }
 
 
                 if (File.Exists(@"C:/Talrovo/" + OPTIOSID + ".xlsx"))
                 {
                     System.IO.File.Copy(@"C:/Talrovo/" + this.OPTIOSID + ".xlsx", @"C:/Talrovo/Backups/" + DateTime.Now.ToString("dd-MM-yyyy.HH-mm-ss") + ".xlsx");
-                    FileInfo file = null;
                     try
                     {
                         WebClient cl = new WebClient();
@@ -1827,8 +1821,8 @@ namespace Talrovo
                 float nPercentH = 0;
 
 
-                nPercentW = ((float)Width / (float)sourceWidth);
-                nPercentH = ((float)Height / (float)sourceHeight);
+                nPercentW = ((float)Width / sourceWidth);
+                nPercentH = ((float)Height / sourceHeight);
                 if (nPercentH < nPercentW)
                 {
                     nPercent = nPercentH;
@@ -1844,8 +1838,8 @@ namespace Talrovo
                 int destHeight = (int)(sourceHeight * nPercent);
 
 
-                double ratioX = (double)Width / (double)imgPhoto.Width;
-                double ratioY = (double)Height / (double)imgPhoto.Height;
+                double ratioX = (double)Width / imgPhoto.Width;
+                double ratioY = (double)Height / imgPhoto.Height;
                 // use whichever multiplier is smaller
                 double ratio = Math.Min(ratioX, ratioY);
 
@@ -2017,9 +2011,8 @@ namespace Talrovo
 
                 int x = 42;
 
-                string s = remark;
 
-                string[] tokens = s.Split(' ');
+                string[] tokens = remark.Split(' ');
                 StringBuilder builder = new StringBuilder();
 
                 string temporaryString = "";
@@ -2100,8 +2093,7 @@ namespace Talrovo
                 }
                 else
                 {
-                    string g = "\a";
-                    RawPrinterHelper.SendStringToPrinter(printer, g);
+                    RawPrinterHelper.SendStringToPrinter(printer, "\a");
                 }
             }
             catch (Exception E)
@@ -2403,7 +2395,7 @@ namespace Talrovo
 
                         try
                         {
-                            range = ((int)worksheet.Dimension.End.Row) + 2; //eerste plaats waar nog niks in staat!
+                            range = worksheet.Dimension.End.Row + 2; //eerste plaats waar nog niks in staat!
                         }
                         catch (Exception ee)
                         {
@@ -2574,8 +2566,7 @@ namespace Talrovo
                 if (IsJson(message))
                 {
                     JObject json = Newtonsoft.Json.Linq.JObject.Parse(message);
-                    string action = (string)json["action"];
-                    this.printReceipt((JToken)json["data"]["lines"]);
+                    this.printReceipt(json["data"]["lines"]);
 
                 }
 
@@ -2831,14 +2822,13 @@ namespace Talrovo
 
                                 if (!System.IO.Directory.Exists(@"C:\Talrovo\Photos\"))
                                 {
-                                    System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(@"C:\Talrovo\Photos\");
+                                    System.IO.Directory.CreateDirectory(@"C:\Talrovo\Photos\");
                                 }
 
                                 canvas.Save(@"C:\Talrovo\Photos\" + cardNumber + ".jpg", System.Drawing.Imaging.ImageFormat.Jpeg);
 
                                 if (File.Exists(@"C:\\Talrovo\\Photos\\" + cardNumber + ".jpg"))
                                 {
-                                    FileInfo file = null;
                                     try
                                     {
 
@@ -2981,7 +2971,7 @@ namespace Talrovo
                     {
                         int width = 40;
 
-                        ticket += WordWrap(text, 40);
+                        ticket += WordWrap(text, width);
                     }
                     else
                     {
